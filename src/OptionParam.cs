@@ -86,12 +86,12 @@ namespace Fenvitra.Sys
 			return fixargs();
 		}		
 		/// <summary>
-		/// A lone "-" does not count as an option here, so in the callers the item.Length==1 branch
-		/// is never reached and "-" is counted as a file.
+		/// A lone "-" counts as an option here, so that the callers' item.Length==1 branch ends
+		/// option parsing.
 		/// </summary>
 		private bool isOption(string item)
 		{
-			if(item.Length > 1 && item[0] == '-')	return true;
+			if(item.Length > 0 && item[0] == '-')	return true;
 			return false;
 		}
 		private char enc(char c)
