@@ -331,14 +331,14 @@ namespace Fenvitra.Sys
 					return;
 				}
 				break;
-			// Unlike the other cases, this one does not return, so the item itself is added after
-			// the output lines. repargc receives the text from '=' on, '=' included, and no prefix
-			// or postfix is read.
+			// repargc receives the text from '=' on, '=' included, and no prefix or postfix is
+			// read.
 			case '=':
 				if((mode&DVLPARAM_MODE.EXEQ)!=0) {
 					StreamReader argfiler = argout(item.Substring(index));
 					ExpandArgs_ExDo(plist, argfiler, "", "");
 					argfiler.Close();
+					return;
 				}
 				break;
 			default:
@@ -476,8 +476,14 @@ namespace Fenvitra.Sys
 				}
 				break;
 			case '#':
-				// When ATSH is set, an @# item yields nothing.
+				// docmd's output, each line split as in ExpandArgs_AtDo.
 				if((mode&DVLPARAM_MODE.ATSH)!=0) {
+					index++;
+					prefix = AnalArgs.prefix(item, ref index);
+					postfix = AnalArgs.prefix(item, ref index);
+					StreamReader spout = tsout(item.Substring(index));
+					ExpandArgs_AtDo(plist, spout, prefix, postfix);
+					spout.Close();
 					return;
 				}
 				break;
