@@ -34,7 +34,7 @@ namespace Fenvitra.Sys.Tests
 			File.WriteAllText(list, "あい\nb c\n", sjis);
 			string stdout, stderr;
 			Assert.Equal(0, RunMono("Example.exe", "-O" + output + " x \"!" + list + "\" y", out stdout, out stderr));
-			Assert.Equal("x\r\nあい\r\nb c\r\ny\r\n".Replace("\r\n", Environment.NewLine), File.ReadAllText(output, sjis));
+			Assert.Equal("x\nあい\nb c\ny\n".Replace("\n", Environment.NewLine), File.ReadAllText(output, sjis));
 			Assert.Equal("", stdout);
 		}
 
