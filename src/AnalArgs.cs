@@ -316,7 +316,7 @@ namespace Fenvitra.Sys
 					index++;
 					// For !^^ the output of expr is read to the end and discarded, so no arguments
 					// are added.
-					if(item[index]=='^') {
+					if(index<item.Length && item[index]=='^') {
 						index++;
 						StreamReader formout = exprout(item.Substring(index));
 						formout.ReadToEnd();
@@ -498,6 +498,7 @@ namespace Fenvitra.Sys
 				}
 				break;
 			}
+			plist.Add(item);
 		}
 		/// <summary>
 		/// The whole source becomes a single argument, newlines included, and an empty source adds

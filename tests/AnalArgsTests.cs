@@ -64,6 +64,7 @@ namespace Fenvitra.Sys.Tests
 			Console.SetIn(new StringReader("x 'y z'\n"));
 			Assert.Equal(new[] { "x", "y z", "a", "b c", "d", "a-", "b c-", "d-" },
 				Expand(Mode.STD, "@@", "@:FSYS_AT_FILE", "@(){-}" + file));
+			Assert.Equal(new[] { "@user" }, Expand(Mode.LITE, "@user"));
 		}
 
 		[Fact]
@@ -79,7 +80,7 @@ namespace Fenvitra.Sys.Tests
 		[Fact]
 		public void LoneFamilyCharacterTurnsItsFamilyOff()
 		{
-			Assert.Equal(new[] { "!!", "!", "!!", "^", "^^", "@", "#" },
+			Assert.Equal(new[] { "!!", "!", "!!", "^", "^^", "@", "@@", "#" },
 				AnalArgs.ExpandArgs(new[] { "!!", "", "!", "!", "!!", "^", "^", "^^", "@", "@", "@@", "#", "#", "##" }, Mode.ALL));
 		}
 
@@ -88,7 +89,7 @@ namespace Fenvitra.Sys.Tests
 		{
 			string cmd = "printf 'a\\tb\\nc\\n'";
 			Assert.Equal(new[] { "a\tb", "c", "a", "b", "c", "a\tb\nc\n", "3", "12" },
-				Expand(Mode.ALL, "!#" + cmd, "^#" + cmd, "#!" + cmd, "!^1+2;3*4", "!^^1+2"));
+				Expand(Mode.ALL, "!#" + cmd, "^#" + cmd, "#!" + cmd, "!^1+2;3*4", "!^^1+2", "!^"));
 		}
 
 		[Fact]
