@@ -16,11 +16,11 @@ namespace Fenvitra.Sys
 		[DllImport("kernel32", SetLastError = true)]
 		static extern System.IntPtr GetStdHandle(int val);
 		/// <summary>
-		/// The returned handle owns the standard handle, so disposing it closes the process's
-		/// standard stream.
+		/// The returned handle does not own the standard handle, so disposing it leaves the
+		/// process's standard stream open.
 		/// </summary>
 		static private SafeFileHandle GetStdSafeHandle(int val) {
-			return new Microsoft.Win32.SafeHandles.SafeFileHandle(GetStdHandle(val), true);
+			return new Microsoft.Win32.SafeHandles.SafeFileHandle(GetStdHandle(val), false);
 		}
 		static public SafeFileHandle GetStdInHandle() {
 			return GetStdSafeHandle(STD_IN);

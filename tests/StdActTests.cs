@@ -8,7 +8,8 @@ namespace Fenvitra.Sys.Tests
 	{
 		/// <summary>
 		/// Run as a child process by the test below: writes its argument through FileStreams on
-		/// StdAct's output and error handles, so that the test host's own streams stay open.
+		/// StdAct's output and error handles, so that the test host's own streams stay open, then
+		/// through Console once a handle of StdAct's has been disposed.
 		/// </summary>
 		static void Main(string[] args)
 		{
@@ -21,6 +22,8 @@ namespace Fenvitra.Sys.Tests
 			using(FileStream fs = new FileStream(StdAct.GetStdErrHandle(), FileAccess.Write)) {
 				fs.Write(b, 0, b.Length);
 			}
+			StdAct.GetStdOutHandle().Dispose();
+			Console.Write(args[0]);
 		}
 
 		[Fact]
@@ -28,7 +31,7 @@ namespace Fenvitra.Sys.Tests
 		{
 			string stdout, stderr;
 			Assert.Equal(0, ExampleTests.RunMono("Fenvitra.Sys.Tests.exe", "xyz", out stdout, out stderr));
-			Assert.Equal("xyz", stdout);
+			Assert.Equal("xyzxyz", stdout);
 			Assert.Equal("xyz", stderr);
 		}
 	}
