@@ -266,13 +266,13 @@ namespace Fenvitra.Sys
 					index++;
 					prefix = AnalArgs.prefix(item, ref index);
 					postfix = AnalArgs.prefix(item, ref index);
-					string exit;
+					string enval;
 					try {
-						exit = GetEnvironmentVariable(item.Substring(index));
+						enval = GetEnvironmentVariable(item.Substring(index));
 					} catch {
 						return;
 					}
-					TextReader tr = new StringReader(exit);
+					TextReader tr = new StringReader(enval);
 					ExpandArgs_ExDo(plist, tr, prefix, postfix);
 					tr.Close();
 					return;
@@ -535,9 +535,9 @@ namespace Fenvitra.Sys
 			case '!':
 				if((mode&DVLPARAM_MODE.SHEX)!=0) {
 					index++;
-					StreamReader formout = tsout(item.Substring(index));
-					ExpandArgs_ShDo(plist, formout);
-					formout.Close();
+					StreamReader spout = tsout(item.Substring(index));
+					ExpandArgs_ShDo(plist, spout);
+					spout.Close();
 					return;
 				}
 				break;
