@@ -111,8 +111,7 @@ namespace Fenvitra.Sys
 			string optional = item.Substring(2);
 			char code = enc(item[1]);
 			foreach(OptionTag tag in table) {
-				char c2 = enc(tag.code);
-				if( c2 == code) {
+				if(enc(tag.code) == code) {
 					if(tag.func(optional, param))	return;
 				}
 			}
