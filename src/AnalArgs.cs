@@ -141,7 +141,7 @@ namespace Fenvitra.Sys
 		/// end when the quote is unterminated.
 		/// </summary>
 		private static string quotestr(string cml, ref int index, char mark) {
-			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			StringBuilder sb = new StringBuilder();
 			index++; // mark skip
 			for(;index<cml.Length;index++) {
 				char c = cml[index];
@@ -155,7 +155,7 @@ namespace Fenvitra.Sys
 			return sb.ToString();
 		}
 		private static string normstr(string cml, ref int index) {
-			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			StringBuilder sb = new StringBuilder();
 			for(;index<cml.Length;index++) {
 				char c = cml[index];
 				if(isSkipChar(c))	break;

@@ -14,13 +14,13 @@ namespace Fenvitra.Sys
 		private const int STD_OUT=-11;
 		private const int STD_ERR=-12;
 		[DllImport("kernel32", SetLastError = true)]
-		static extern System.IntPtr GetStdHandle(int val);
+		static extern IntPtr GetStdHandle(int val);
 		/// <summary>
 		/// The returned handle does not own the standard handle, so disposing it leaves the
 		/// process's standard stream open.
 		/// </summary>
 		static private SafeFileHandle GetStdSafeHandle(int val) {
-			return new Microsoft.Win32.SafeHandles.SafeFileHandle(GetStdHandle(val), false);
+			return new SafeFileHandle(GetStdHandle(val), false);
 		}
 		static public SafeFileHandle GetStdInHandle() {
 			return GetStdSafeHandle(STD_IN);
